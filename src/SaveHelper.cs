@@ -18,8 +18,8 @@ namespace ZX.Data.View
 {
     public class SaveHelper
     {
-        private static DefaultXmlReader reader;
-        private static DefaultXmlWriter write;
+        internal static DefaultXmlReader reader;
+        internal static DefaultXmlWriter write;
         private static ISimpleValueConverter valueConverter;
 
         public string FilePath;
