@@ -384,7 +384,7 @@ namespace ZX.Data.View
                 }
             }
 
-            ts = (GetPropertyValue("\\LevelState\\CurrentGeneratedLevel\\Data\\Extension\\MapDrawer\\LayerRoads\\Cells") as string).Split(new[] { '|' }, 3);
+            ts = (GetPropertyValue("\\LevelState\\CurrentGeneratedLevel\\Data\\Extension\\MapDrawer\\LayerZombies\\Cells") as string).Split(new[] { '|' }, 3);
             int.TryParse(ts[0], out w);
             int.TryParse(ts[1], out h);
             bytes = Convert.FromBase64String(ts[2]);
