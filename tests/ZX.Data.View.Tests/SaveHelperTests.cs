@@ -148,15 +148,16 @@ namespace ZX.Data.View.Tests
 
             save.Update(map);
             SaveHelper again = SaveAndReopen(save);
+            MapInfo saved = again.GetMapInfo();
 
-            Assert.Equal(7U, (uint)again.GetMapInfo().LayerTerrain[0, 1]);
-            Assert.Equal(3U, (uint)again.GetMapInfo().LayerTerrain[1, 2]);
+            Assert.Equal(7U, (uint)saved.LayerTerrain[0, 1]);
+            Assert.Equal(3U, (uint)saved.LayerTerrain[1, 2]);
             Assert.Equal(0, again.GetPropertyValue(@"\LevelState\LevelEvents\0\RepeatTimeH"));
             Assert.Equal(false, again.GetPropertyValue(@"\LevelState\LevelEvents\0\Repeteable"));
             Assert.Equal(40, again.GetPropertyValue(@"\LevelState\LevelEvents\0\StartNotifyTimeH"));
             Assert.Equal(new object[] { 1, 2 }, new[] { 0, 1 }.Select(i => again.GetPropertyValue($@"\LevelState\LevelEvents\{i}\ID")));
-            Assert.Equal("ZombieWeakA (10,20)", again.GetEventList()[0].EntityType1.ToString());
-            Assert.Equal("N & S & E & W", again.GetEventList()[1].Generators);
+            Assert.Equal("ZombieWeakA (10,20)", saved.EventList[0].EntityType1.ToString());
+            Assert.Equal("N & S & E & W", saved.EventList[1].Generators);
         }
 
         [Fact]
