@@ -352,9 +352,9 @@ namespace ZX.Data.View
             {
                 for (int j = 0; j < h; j++)
                 {
-                    // Each cell is 4 bytes read in platform byte order. With w = h = 3, cell [1,2]
-                    // starts at byte 1*12 + 8 = 20.
-                    map.LayerTerrain[i, j] = (ZXMapLayerTerrainType)BitConverter.ToUInt32(bytes, i * 4 * w + j * 4);
+                    // Each cell is 4 bytes read in platform byte order, h cells to a row. With h = 3,
+                    // cell [1,2] starts at byte 1*12 + 8 = 20.
+                    map.LayerTerrain[i, j] = (ZXMapLayerTerrainType)BitConverter.ToUInt32(bytes, i * 4 * h + j * 4);
                 }
             }
 
@@ -367,7 +367,7 @@ namespace ZX.Data.View
             {
                 for (int j = 0; j < h; j++)
                 {
-                    map.LayerObjects[i, j] = (ZXMapLayerObjectType)BitConverter.ToUInt32(bytes, i * 4 * w + j * 4);
+                    map.LayerObjects[i, j] = (ZXMapLayerObjectType)BitConverter.ToUInt32(bytes, i * 4 * h + j * 4);
                 }
             }
 
@@ -380,7 +380,7 @@ namespace ZX.Data.View
             {
                 for (int j = 0; j < h; j++)
                 {
-                    map.LayerRoads[i, j] = (ZXMapLayerRoad)BitConverter.ToUInt32(bytes, i * 4 * w + j * 4);
+                    map.LayerRoads[i, j] = (ZXMapLayerRoad)BitConverter.ToUInt32(bytes, i * 4 * h + j * 4);
                 }
             }
 
@@ -393,7 +393,7 @@ namespace ZX.Data.View
             {
                 for (int j = 0; j < h; j++)
                 {
-                    map.LayerZombies[i, j] = (ZXMapLayerZombies)BitConverter.ToUInt32(bytes, i * 4 * w + j * 4);
+                    map.LayerZombies[i, j] = (ZXMapLayerZombies)BitConverter.ToUInt32(bytes, i * 4 * h + j * 4);
                 }
             }
 
@@ -406,7 +406,7 @@ namespace ZX.Data.View
             {
                 for (int j = 0; j < h; j++)
                 {
-                    map.TerrainResourceType[i, j] = (int)BitConverter.ToUInt32(bytes, i * 4 * w + j * 4);
+                    map.TerrainResourceType[i, j] = (int)BitConverter.ToUInt32(bytes, i * 4 * h + j * 4);
                 }
             }
 
@@ -664,7 +664,7 @@ namespace ZX.Data.View
             {
                 for (int j = 0; j < maxH; j++)
                 {
-                    BitConverter.GetBytes((uint)map.LayerTerrain[i, j]).CopyTo(bytes, i * 4 * maxW + j * 4);
+                    BitConverter.GetBytes((uint)map.LayerTerrain[i, j]).CopyTo(bytes, i * 4 * maxH + j * 4);
                 }
             }
             sb.Append(Convert.ToBase64String(bytes));
@@ -680,7 +680,7 @@ namespace ZX.Data.View
             {
                 for (int j = 0; j < maxH; j++)
                 {
-                    BitConverter.GetBytes((uint)map.LayerObjects[i, j]).CopyTo(bytes, i * 4 * maxW + j * 4);
+                    BitConverter.GetBytes((uint)map.LayerObjects[i, j]).CopyTo(bytes, i * 4 * maxH + j * 4);
                 }
             }
             sb.Append(Convert.ToBase64String(bytes));
@@ -696,7 +696,7 @@ namespace ZX.Data.View
             {
                 for (int j = 0; j < maxH; j++)
                 {
-                    BitConverter.GetBytes((uint)map.TerrainResourceType[i, j]).CopyTo(bytes, i * 4 * maxW + j * 4);
+                    BitConverter.GetBytes((uint)map.TerrainResourceType[i, j]).CopyTo(bytes, i * 4 * maxH + j * 4);
                 }
             }
             sb.Append(Convert.ToBase64String(bytes));
