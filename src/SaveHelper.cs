@@ -19,7 +19,7 @@ namespace ZX.Data.View
     public class SaveHelper
     {
         internal static DefaultXmlReader reader;
-        internal static DefaultXmlWriter write;
+        internal static DefaultXmlWriter writer;
         private static ISimpleValueConverter valueConverter;
 
         public string FilePath;
@@ -57,14 +57,14 @@ namespace ZX.Data.View
             if (typeNameConverter == null)
                 typeNameConverter = new TypeNameConverter(advancedSettings.IncludeAssemblyVersionInTypeName, advancedSettings.IncludeCultureInTypeName, advancedSettings.IncludePublicKeyTokenInTypeName);
             reader = new DefaultXmlReader(typeNameConverter, valueConverter, xmlReaderSettings);
-            write = new DefaultXmlWriter(typeNameConverter, valueConverter, xmlWriterSettings);
+            writer = new DefaultXmlWriter(typeNameConverter, valueConverter, xmlWriterSettings);
         }
 
         public SaveHelper(string filePath)
         {
             FilePath = filePath;
 
-            _serializer = new XmlPropertySerializer(write);
+            _serializer = new XmlPropertySerializer(writer);
             _deserializer = new XmlPropertyDeserializer(reader);
         }
 

@@ -9,7 +9,7 @@ namespace ZX.Data.View
     public class TestCore
     {
         public XmlPropertyDeserializer _deserializer = new XmlPropertyDeserializer(SaveHelper.reader);
-        public XmlPropertySerializer _serializer = new XmlPropertySerializer(SaveHelper.write);
+        public XmlPropertySerializer _serializer = new XmlPropertySerializer(SaveHelper.writer);
 
         /// <summary>
         /// Reads the tree from the stream the deserializer is open on.
