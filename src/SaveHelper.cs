@@ -35,16 +35,16 @@ namespace ZX.Data.View
         /// </summary>
         static SaveHelper()
         {
-            SharpSerializerXmlSettings advancedSettings = new SharpSerializerXmlSettings();
+            SharpSerializerXmlSettings settings = new SharpSerializerXmlSettings();
             // Init writer
-            ISimpleValueConverter simpleValueConverter = advancedSettings.AdvancedSettings.SimpleValueConverter;
+            ISimpleValueConverter simpleValueConverter = settings.AdvancedSettings.SimpleValueConverter;
             if (simpleValueConverter == null)
-                simpleValueConverter = new SimpleValueConverter(advancedSettings.Culture);
+                simpleValueConverter = new SimpleValueConverter(settings.Culture);
             valueConverter = simpleValueConverter;
             // The output is indented and has no XML declaration.
             XmlWriterSettings xmlWriterSettings = new XmlWriterSettings()
             {
-                Encoding = advancedSettings.Encoding,
+                Encoding = settings.Encoding,
                 Indent = true,
                 OmitXmlDeclaration = true
             };
@@ -53,9 +53,9 @@ namespace ZX.Data.View
                 IgnoreComments = true,
                 IgnoreWhitespace = true
             };
-            ITypeNameConverter typeNameConverter = advancedSettings.AdvancedSettings.TypeNameConverter;
+            ITypeNameConverter typeNameConverter = settings.AdvancedSettings.TypeNameConverter;
             if (typeNameConverter == null)
-                typeNameConverter = new TypeNameConverter(advancedSettings.IncludeAssemblyVersionInTypeName, advancedSettings.IncludeCultureInTypeName, advancedSettings.IncludePublicKeyTokenInTypeName);
+                typeNameConverter = new TypeNameConverter(settings.IncludeAssemblyVersionInTypeName, settings.IncludeCultureInTypeName, settings.IncludePublicKeyTokenInTypeName);
             reader = new DefaultXmlReader(typeNameConverter, valueConverter, xmlReaderSettings);
             writer = new DefaultXmlWriter(typeNameConverter, valueConverter, xmlWriterSettings);
         }
