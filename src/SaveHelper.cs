@@ -715,10 +715,10 @@ namespace ZX.Data.View
                 // Every rebuilt event comes from the same template. Non-simple children are shared
                 // by reference, so all these events share the template's nested properties.
                 p = ComplexPropertyClone(template);
-                DXRandom DXRandom = new DXRandom();
+                DXRandom random = new DXRandom();
                 SetPropertyValue(p, "Created", true);
                 // Each event gets its own new DXRandom, and its Mt value is stored.
-                SetPropertyValue(p, "Random", DXRandom.Mt);
+                SetPropertyValue(p, "Random", random.Mt);
                 SetPropertyValue(p, "NTimesTriggered", 0);
                 SetPropertyValue(p, "StartTimeH", e.StartTimeH);
                 SetPropertyValue(p, "GameTimeH", e.StartTimeH);
