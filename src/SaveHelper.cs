@@ -541,7 +541,7 @@ namespace ZX.Data.View
                             // A NullProperty cannot hold a value, so it is replaced in place by a
                             // SimpleProperty with no type. Children of any other kind are left as
                             // they are.
-                            p.Properties[i] = new SimpleProperty(name, (Type)null);
+                            p.Properties[i] = new SimpleProperty(name, null);
                             item = p.Properties[i];
                             ((SimpleProperty)item).Value = value;
                         }
@@ -653,7 +653,6 @@ namespace ZX.Data.View
         {
             ComplexProperty p;
             StringBuilder sb = new StringBuilder();
-            sb.Clear();
             int maxW = map.LayerTerrain.GetLength(0);
             int maxH = map.LayerTerrain.GetLength(1);
             sb.Append($"{maxW}|{maxH}|");
